@@ -45,7 +45,7 @@ internal static class RhSafe
         catch (Exception e)
         {
             Warn("field " + typeof(T).FullName + "." + name, typeof(T).Name + "." + name + " (as " + typeof(F).Name + ") can't be read (" + Where(file, line) + "): " + e.GetBaseException().Message + ". What uses it is switched off.");
-            return Cache<T, F>.P ?? (Cache<T, F>.P = Dummy<T, F>);
+            return Cache<T, F>.ByName ?? (Cache<T, F>.ByName = Dummy<T, F>);
         }
     }
 
@@ -57,15 +57,15 @@ internal static class RhSafe
         catch (Exception e)
         {
             Warn("field " + field?.DeclaringType?.FullName + "." + field?.Name, (field?.DeclaringType?.Name) + "." + field?.Name + " can't be read (" + Where(file, line) + "): " + e.GetBaseException().Message + ". What uses it is switched off.");
-            return Cache<T, F>.Q ?? (Cache<T, F>.Q = Dummy<T, F>);
+            return Cache<T, F>.ByField ?? (Cache<T, F>.ByField = Dummy<T, F>);
         }
         Warn("field null " + Where(file, line), "A field looked up at " + Where(file, line) + " wasn't found. What uses it is switched off.");
-        return Cache<T, F>.Q ?? (Cache<T, F>.Q = Dummy<T, F>);
+        return Cache<T, F>.ByField ?? (Cache<T, F>.ByField = Dummy<T, F>);
     }
 
     static class Cache<T, F>
     {
-        public static AccessTools.FieldRef<T, F> P, Q;
+        public static AccessTools.FieldRef<T, F> ByName, ByField;
     }
 
     static ref F DummyStatic<F>() { return ref Holder<F>.Value; }
@@ -84,10 +84,10 @@ internal static class RhSafe
         {
             Warn("static " + type?.FullName + "." + name, (type?.Name) + "." + name + " (as " + typeof(F).Name + ") can't be read (" + Where(file, line) + "): " + e.GetBaseException().Message + ". What uses it is switched off.");
         }
-        return Cache2<F>.R ?? (Cache2<F>.R = DummyStatic<F>);
+        return StaticCache<F>.ByName ?? (StaticCache<F>.ByName = DummyStatic<F>);
     }
 
-    static class Cache2<F> { public static AccessTools.FieldRef<F> R; }
+    static class StaticCache<F> { public static AccessTools.FieldRef<F> ByName; }
 
     static class Holder<F> { public static F Value; }
 
