@@ -7,8 +7,8 @@ namespace RuneheimMusic
         public static void Register(ConfigFile cfg)
         {
             var pg = RuneheimCore.RhSettings.AddPage("rm_music", "Runeheim Music", "Mods", 120);
-            var on = (System.Func<bool>)(() => Plugin.Enabled.Value);
-            var smooth = (System.Func<bool>)(() => Plugin.Smooth.Value);
+            System.Func<bool> on = () => Plugin.Enabled.Value;
+            System.Func<bool> smooth = () => Plugin.Smooth.Value;
             string S(float v) { return string.Format("{0:0.#} s", v); }
             pg.Info("A new soundtrack for every Valheim music slot. Valheim still decides what plays and when; your music volume slider applies as usual.");
             pg.Toggle(Plugin.Enabled, "Runeheim soundtrack", "Off: Valheim's own music.", null, false);
